@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Text;
+using System.Web;
 using System.Web.Script.Serialization;
 
 namespace FocusLock
@@ -91,23 +92,20 @@ namespace FocusLock
                 {
                     string json = client.DownloadString(string.Format("{0}/HPImageArchive.aspx?format=js&idx={1}&n={2}", server, index, PageSize));
                     Dictionary<string, object> page = new JavaScriptSerializer().Deserialize<Dictionary<string, object>>(json);
-                    object pictures;
-                    if (page == null || !page.TryGetValue("images", out pictures) || !(pictures is IEnumerable)) break;
 
                     int added = 0;
-                    foreach (Dictionary<string, object> picture in ((IEnumerable)pictures).OfType<Dictionary<string, object>>())
+                    foreach (Dictionary<string, object> picture in (ArrayList)page["images"])
                     {
                         if (Images.Count >= minimum) break;
-                        object url;
-                        if (!picture.TryGetValue("url", out url) || url == null) continue;
-                        string address = url.ToString().StartsWith("http") ? url.ToString() : server + url;
+                        string url = (string)picture["url"];
+                        string address = url.StartsWith("http") ? url : server + url;
                         string target = Path.Combine(_folder, BingPrefix + FileNameOf(address));
                         if (File.Exists(target)) continue;
 
                         File.WriteAllBytes(target, client.DownloadData(address));
                         Images.Add(new WallpaperImage { Path = target, Source = BingSource });
                         added++;
-                        progress(Math.Min(100, Images.Count * 100 / minimum));
+                        progress(Images.Count * 100 / minimum);
                     }
                     if (added == 0) break;
                 }
@@ -122,17 +120,8 @@ namespace FocusLock
         private static string FileNameOf(string address)
         {
             Uri uri = new Uri(address);
-            string id = uri.Query.TrimStart('?').Split('&')
-                .Where(part => part.StartsWith("id="))
-                .Select(part => Uri.UnescapeDataString(part.Substring(3)))
-                .FirstOrDefault();
-            string name = string.IsNullOrEmpty(id) ? Path.GetFileName(Uri.UnescapeDataString(uri.AbsolutePath)) : id;
-            foreach (char invalid in Path.GetInvalidFileNameChars())
-            {
-                name = name.Replace(invalid, '_');
-            }
-            if (!ImageExtensions.Contains(Path.GetExtension(name).ToLowerInvariant())) name += ".jpg";
-            return name;
+            string name = Path.GetFileName(HttpUtility.ParseQueryString(uri.Query)["id"] ?? Uri.UnescapeDataString(uri.AbsolutePath));
+            return ImageExtensions.Contains(Path.GetExtension(name).ToLowerInvariant()) ? name : name + ".jpg";
         }
     }
 }
