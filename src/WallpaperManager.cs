@@ -39,7 +39,7 @@ namespace FocusLock
             _folder = folder;
             Directory.CreateDirectory(folder);
             Images = Directory.GetFiles(folder)
-                .Where(path => ImageExtensions.Contains(Path.GetExtension(path).ToLowerInvariant()))
+                .Where(IsImageFile)
                 .OrderBy(path => path, StringComparer.Ordinal)
                 .Select(path => new WallpaperImage
                 {
@@ -70,8 +70,7 @@ namespace FocusLock
                 throw new ArgumentException("不是有效的图片文件: " + Path.GetFileName(filePath));
             }
 
-            string extension = Path.GetExtension(filePath).ToLowerInvariant();
-            if (!ImageExtensions.Contains(extension)) extension = ".png";
+            string extension = IsImageFile(filePath) ? Path.GetExtension(filePath).ToLowerInvariant() : ".png";
             string target = Path.Combine(_folder, UserPrefix + Guid.NewGuid().ToString("N") + extension);
             File.Copy(filePath, target);
             Images.Add(new WallpaperImage { Path = target, Source = UserSource });
@@ -121,7 +120,15 @@ namespace FocusLock
         {
             Uri uri = new Uri(address);
             string name = Path.GetFileName(HttpUtility.ParseQueryString(uri.Query)["id"] ?? Uri.UnescapeDataString(uri.AbsolutePath));
-            return ImageExtensions.Contains(Path.GetExtension(name).ToLowerInvariant()) ? name : name + ".jpg";
+            return IsImageFile(name) ? name : name + ".jpg";
+        }
+
+        /// <summary>
+        /// Whether the name ends in one of the picture extensions that the library lists.
+        /// </summary>
+        private static bool IsImageFile(string name)
+        {
+            return ImageExtensions.Contains(Path.GetExtension(name).ToLowerInvariant());
         }
     }
 }
