@@ -83,7 +83,7 @@ namespace FocusLock.Example
                 case SettingsType.Style:
                     return "Style: " + change.Style.Name;
                 case SettingsType.Wallpaper:
-                    return "Wallpaper: " + change.Wallpaper.Path;
+                    return "Wallpaper: " + (change.Wallpaper == null ? "(none)" : change.Wallpaper.Path);
                 case SettingsType.Font:
                     return "Font: " + change.FontName + " " + change.FontSize;
                 default:

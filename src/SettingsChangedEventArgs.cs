@@ -4,7 +4,7 @@ namespace FocusLock
 {
     /// <summary>
     /// Reports one choice made in the settings dialog. Only the member that matches ChangedType
-    /// is set.
+    /// is set; a wallpaper change with no Wallpaper means no wallpaper.
     /// </summary>
     public class SettingsChangedEventArgs : EventArgs
     {

@@ -912,13 +912,23 @@ namespace FocusLock
             _noWallpaperButton.Click += (s, e) =>
             {
                 // Choosing no wallpaper clears both the selected wallpaper and its index. It then
-                // repaints the grid so no thumbnail shows a check mark.
+                // repaints the grid so no thumbnail shows a check mark, and reports a change with
+                // no wallpaper.
                 _useNoWallpaper = true;
                 _selectedWallpaper = null;
                 _selectedWallpaperIndex = -1;
                 UpdateWallpaperSelection();
                 _noWallpaperButton.BackColor = Color.FromArgb(100, 150, 255);
                 _noWallpaperButton.ForeColor = Color.White;
+
+                if (SettingsChanged != null)
+                {
+                    SettingsChanged(this, new SettingsChangedEventArgs
+                    {
+                        ChangedType = SettingsType.Wallpaper,
+                        Wallpaper = null
+                    });
+                }
             };
             _wallpaperContentPanel.Controls.Add(_noWallpaperButton);
 

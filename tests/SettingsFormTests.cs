@@ -95,6 +95,9 @@ namespace FocusLock.Tests
 
                 Assert.True(form.UseNoWallpaper);
                 Assert.Null(form.SelectedWallpaper);
+                Assert.Equal(2, _changes.Count);
+                Assert.Equal(SettingsType.Wallpaper, _changes[1].ChangedType);
+                Assert.Null(_changes[1].Wallpaper);
             }
         }
 
