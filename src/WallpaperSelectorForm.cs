@@ -310,6 +310,13 @@ public class WallpaperSelectorForm : Form
             }
             catch (Exception ex)
             {
+                // Once the dialog has closed, its window is gone and Invoke would throw here, on
+                // the worker thread, ending the process. An update that failed for that reason
+                // ends up here too.
+                if (!this.IsHandleCreated)
+                {
+                    return;
+                }
                 this.Invoke(new Action(() =>
                 {
                     _downloadProgressBar.Visible = false;

@@ -1,5 +1,10 @@
+using System;
+using System.Diagnostics;
 using System.Drawing;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using System.Windows.Forms;
 using Xunit;
 
@@ -79,6 +84,23 @@ namespace FocusLock.Tests
         }
 
         [Fact]
+        public void ClosingDuringADownloadLeavesTheProgramRunning()
+        {
+            // The test host lets a thread die of an exception unseen, so Mono's csharp runs the
+            // steps as a program of its own, which such an exception ends.
+            Process program = Process.Start(new ProcessStartInfo("csharp", "-nowarn:1685 -r:FocusLock.Tests.dll -e \"FocusLock.Tests.CloseDuringADownload.Run();\"")
+            {
+                UseShellExecute = false,
+                RedirectStandardError = true,
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory
+            });
+            string errors = program.StandardError.ReadToEnd();
+            program.WaitForExit();
+
+            Assert.True(program.ExitCode == 0, errors);
+        }
+
+        [Fact]
         public void ClickingAWallpaperOrNoneThenConfirm()
         {
             string library = Ui.NewFolder();
@@ -101,6 +123,28 @@ namespace FocusLock.Tests
                 Assert.Equal(DialogResult.OK, form.DialogResult);
                 Assert.Null(form.SelectedWallpaper);
             }
+        }
+    }
+
+    public static class CloseDuringADownload
+    {
+        public static void Run()
+        {
+            TcpListener archive = new TcpListener(IPAddress.Loopback, 0);
+            archive.Start();
+            Environment.SetEnvironmentVariable("FOCUSLOCK_WALLPAPER_SERVER", "http://127.0.0.1:" + ((IPEndPoint)archive.LocalEndpoint).Port);
+            WallpaperSelectorForm form = new WallpaperSelectorForm(new WallpaperManager(Ui.NewFolder()));
+            form.Show();
+
+            Ui.Click(Ui.Find<Button>(form, "刷新图片库"));
+            using (archive.AcceptTcpClient())
+            {
+                Ui.Click(Ui.Find<Button>(form, "确认选择"));
+            }
+            archive.Stop();
+
+            // The download now fails on the worker thread, after the dialog has gone.
+            Thread.Sleep(1000);
         }
     }
 }
