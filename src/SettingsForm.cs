@@ -126,6 +126,14 @@ namespace FocusLock
 
             // 窗口关闭时停止音频预览
             this.FormClosing += (s, e) => { if (_soundManager != null) _soundManager.StopPreview(); };
+            // Only the hosted page is a child of the form, so the others are disposed here.
+            this.Disposed += (s, e) =>
+            {
+                foreach (Panel page in new Panel[] { _themeContentPanel, _styleContentPanel, _wallpaperContentPanel, _soundContentPanel, _fontContentPanel })
+                {
+                    if (page != null) page.Dispose();
+                }
+            };
 
             // 左侧导航面板
             Panel navPanel = new Panel();
@@ -455,7 +463,13 @@ namespace FocusLock
                             fontStyle = FontStyle.Regular;
                         }
                     }
+                    Font previousFont = _fontPreviewLabel.Font;
                     _fontPreviewLabel.Font = new Font(_selectedFontName, (float)_selectedFontSize, fontStyle);
+                    // The first call finds the shared default font, which must stay.
+                    if (previousFont != Control.DefaultFont)
+                    {
+                        previousFont.Dispose();
+                    }
                 }
             }
             catch
@@ -797,6 +811,7 @@ namespace FocusLock
                             colonFormat.Alignment = StringAlignment.Center;
                             colonFormat.LineAlignment = StringAlignment.Center;
                             g.DrawString(":", colonFont, colonBrush, x + colonWidth / 2, startY + digitHeight / 2, colonFormat);
+                            colonFormat.Dispose();
                         }
                         // The colon advances x by its own width only, with no digit spacing after
                         // it.
@@ -821,6 +836,7 @@ namespace FocusLock
                             format.Alignment = StringAlignment.Center;
                             format.LineAlignment = StringAlignment.Center;
                             g.DrawString(digits[i], digitFont, textBrush, rect, format);
+                            format.Dispose();
                         }
                         x += digitWidth + digitSpacing;
                     }
@@ -856,6 +872,7 @@ namespace FocusLock
                     format.Alignment = StringAlignment.Center;
                     format.LineAlignment = StringAlignment.Center;
                     g.DrawString(previewText, font, brush, centerX, centerY, format);
+                    format.Dispose();
                 }
             }
         }

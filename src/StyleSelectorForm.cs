@@ -95,6 +95,8 @@ namespace FocusLock
                     DrawStylePreview(g, _styles[i], new Rectangle(0, 0, 200, 130));
                 }
                 stylePreview.Image = previewBmp;
+                // A PictureBox does not dispose its Image, so the bitmap goes with the box.
+                stylePreview.Disposed += (s, e) => previewBmp.Dispose();
                 // The picture, the name label and the panel each get the same handler, because a
                 // click on a child control does not reach the panel.
                 stylePreview.Click += (s, e) => SelectStyle(index);
@@ -162,6 +164,7 @@ namespace FocusLock
                         format.Alignment = StringAlignment.Center;
                         format.LineAlignment = StringAlignment.Center;
                         g.DrawString(time, font, brush, rect, format);
+                        format.Dispose();
                     }
                     break;
 
@@ -192,6 +195,7 @@ namespace FocusLock
                                 // The colon is drawn centred on a point rather than in a box, 5 px
                                 // into its slot and at the vertical middle of the digits.
                                 g.DrawString(":", font, brush, x + 5, startY + digitHeight / 2, format);
+                                format.Dispose();
                             }
                             // The colon advances x by 15 and the gap after it is skipped, so the
                             // real row is 4*35 + 3*4 + 15 = 167 px, not the 172 used for centring.
@@ -212,6 +216,7 @@ namespace FocusLock
                                 format.Alignment = StringAlignment.Center;
                                 format.LineAlignment = StringAlignment.Center;
                                 g.DrawString(chars[i], font, brush, digitRect, format);
+                                format.Dispose();
                             }
                             x += digitWidth + gap;
                         }
@@ -239,6 +244,7 @@ namespace FocusLock
                         // Text is centred on the whole preview rect, not the circle, which works
                         // because the circle is itself centred in rect.
                         g.DrawString(time, font, brush, rect, format);
+                        format.Dispose();
                     }
                     break;
 
@@ -268,6 +274,7 @@ namespace FocusLock
                                 format.Alignment = StringAlignment.Center;
                                 format.LineAlignment = StringAlignment.Center;
                                 g.DrawString(":", font, brush, cardX + 3, cardStartY + cardDigitHeight / 2, format);
+                                format.Dispose();
                             }
                             // Each colon advances 12 px with no card gap after it, so the drawn
                             // row is 6*28 + 4*2 + 2*12 = 200 px.
@@ -285,6 +292,7 @@ namespace FocusLock
                                 format.Alignment = StringAlignment.Center;
                                 format.LineAlignment = StringAlignment.Center;
                                 g.DrawString(cardChars[i], font, brush, digitRect, format);
+                                format.Dispose();
                             }
                             cardX += cardDigitWidth + cardGap;
                         }
@@ -311,6 +319,7 @@ namespace FocusLock
                         format.Alignment = StringAlignment.Center;
                         format.LineAlignment = StringAlignment.Center;
                         g.DrawString(time, font, brush, rect, format);
+                        format.Dispose();
                     }
                     break;
             }

@@ -158,7 +158,17 @@ public class WallpaperSelectorForm : Form
     private void LoadWallpapers()
     {
         // The grid is always rebuilt from scratch, so the panels and _previewBoxes stay in step
-        // with _manager.Images.
+        // with _manager.Images. The old tiles are disposed first, with their thumbnails and the
+        // source label's font, which the controls do not dispose themselves.
+        foreach (PictureBox box in _previewBoxes)
+        {
+            if (box.Image != null)
+            {
+                box.Image.Dispose();
+            }
+            box.Parent.Controls[1].Font.Dispose();
+            box.Parent.Dispose();
+        }
         _imagePanel.Controls.Clear();
         _previewBoxes.Clear();
 
