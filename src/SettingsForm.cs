@@ -464,7 +464,7 @@ namespace FocusLock
                         }
                     }
                     Font previousFont = _fontPreviewLabel.Font;
-                    _fontPreviewLabel.Font = new Font(_selectedFontName, (float)_selectedFontSize, fontStyle);
+                    _fontPreviewLabel.Font = new Font(_selectedFontName, _selectedFontSize, fontStyle);
                     // The first call finds the shared default font, which must stay.
                     if (previousFont != Control.DefaultFont)
                     {
@@ -475,7 +475,7 @@ namespace FocusLock
             catch
             {
                 // 如果字体不可用，使用默认字体
-                _fontPreviewLabel.Font = new Font("Segoe UI", (float)_selectedFontSize, FontStyle.Bold);
+                _fontPreviewLabel.Font = new Font("Segoe UI", _selectedFontSize, FontStyle.Bold);
             }
         }
 
