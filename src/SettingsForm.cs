@@ -617,8 +617,7 @@ namespace FocusLock
                 nameLabel.Size = new Size(panelWidth, 25);
                 cardPanel.Controls.Add(nameLabel);
 
-                int finalIndex = i;
-                themePanel.Click += (s, e) => SelectTheme(finalIndex);
+                themePanel.Click += (s, e) => SelectTheme(capturedIndex);
 
                 _settingsThemePanels[i] = themePanel;
                 cardPanel.Controls.Add(themePanel);
@@ -752,10 +751,9 @@ namespace FocusLock
                 nameLabel.Size = new Size(panelWidth, 25);
                 cardPanel.Controls.Add(nameLabel);
 
-                int finalIndex = i;
-                stylePanel.Click += (s, e) => SelectStyle(finalIndex);
+                stylePanel.Click += (s, e) => SelectStyle(capturedIndex);
                 // The name label is clickable too, so the whole card selects the style.
-                nameLabel.Click += (s, e) => SelectStyle(finalIndex);
+                nameLabel.Click += (s, e) => SelectStyle(capturedIndex);
 
                 _stylePreviewPanels[i] = stylePanel;
                 cardPanel.Controls.Add(stylePanel);
@@ -1010,10 +1008,9 @@ namespace FocusLock
                     }
                 };
 
-                int capturedIndex = i;
                 // The click uses the list captured when the grid was built, so the index always
                 // matches the thumbnail created for it.
-                thumbPanel.Click += (s, e) => SelectWallpaper(capturedIndex, _wallpaperList[capturedIndex]);
+                thumbPanel.Click += (s, e) => SelectWallpaper(capturedThumbIndex, _wallpaperList[capturedThumbIndex]);
 
                 _wallpaperThumbnails[i] = thumbPanel;
                 gridPanel.Controls.Add(thumbPanel);
