@@ -719,24 +719,21 @@ namespace FocusLock
 
                     if (_selectedStyleIndex == capturedIndex)
                     {
-                        using (GraphicsPath borderPath = new GraphicsPath())
+                        using (Pen borderPen = new Pen(Color.FromArgb(100, 150, 255), 4))
                         {
-                            using (Pen borderPen = new Pen(Color.FromArgb(100, 150, 255), 4))
-                            {
-                                g.DrawRectangle(borderPen, 2, 2, pb.Width - 4, pb.Height - 4);
-                            }
-                            using (SolidBrush checkBg = new SolidBrush(Color.FromArgb(100, 150, 255)))
-                            {
-                                g.FillEllipse(checkBg, pb.Width - 26, 2, 22, 22);
-                            }
-                            using (Pen checkPen = new Pen(Color.White, 2))
-                            {
-                                g.DrawLines(checkPen, new Point[] {
-                                    new Point(pb.Width - 20, 10),
-                                    new Point(pb.Width - 16, 14),
-                                    new Point(pb.Width - 10, 6)
-                                });
-                            }
+                            g.DrawRectangle(borderPen, 2, 2, pb.Width - 4, pb.Height - 4);
+                        }
+                        using (SolidBrush checkBg = new SolidBrush(Color.FromArgb(100, 150, 255)))
+                        {
+                            g.FillEllipse(checkBg, pb.Width - 26, 2, 22, 22);
+                        }
+                        using (Pen checkPen = new Pen(Color.White, 2))
+                        {
+                            g.DrawLines(checkPen, new Point[] {
+                                new Point(pb.Width - 20, 10),
+                                new Point(pb.Width - 16, 14),
+                                new Point(pb.Width - 10, 6)
+                            });
                         }
                     }
                 };
