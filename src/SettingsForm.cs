@@ -1375,8 +1375,7 @@ namespace FocusLock
                     // The panel holds only the sound buttons, added by AddRange in enum order, so
                     // a button's position in Controls equals its sound index. Adding any other
                     // control to these panels would shift that mapping.
-                    int btnIndex = panel.Controls.IndexOf(btn);
-                    if (btnIndex == selectedIndex)
+                    if (i == selectedIndex)
                     {
                         btn.BackColor = Color.FromArgb(100, 150, 255);
                         btn.ForeColor = Color.White;
